@@ -12,13 +12,14 @@ namespace Get_Trazanto_Calib
     /// </summary>
     class Program
     {
-        static string incubatorsPath = @"https://www.devicemaker.example/Bionova/trazanto/";
+        static string incubatorsPath = Environment.GetEnvironmentVariable("TRAZANTO_CALIB_URL") ?? @"https://www.devicemaker.example/Bionova/trazanto/";
         static string bionovaPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\bionova\";
 
       static void  Main(string[] args)
         {
             ServicePointManager.SecurityProtocol =  SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
             ServicePointManager.Expect100Continue = true;
+                System.IO.Directory.CreateDirectory(bionovaPath);
                 var serials = GetSerialsTrazantosConected();
                 foreach (var serial in serials)
                 {
