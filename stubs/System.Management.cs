@@ -21,6 +21,7 @@ namespace System.Management
         public List<ManagementBaseObject> Get()
         {
             string dir = Environment.GetEnvironmentVariable("USB_DEVICES_DIR") ?? "/sys/bus/usb/devices";
+            var likes = Regex.Matches(query, @"LIKE\s+'%([^%']*)%'", RegexOptions.IgnoreCase).Cast<Match>().Select(like => like.Groups[1].Value).ToArray();
             var rows = new List<ManagementBaseObject>();
             foreach (string device in Directory.Exists(dir) ? Directory.GetDirectories(dir) : new string[0])
             {
@@ -28,7 +29,7 @@ namespace System.Management
                 if (ids.Length < 3)
                     continue;
                 string id = @"USB\VID_" + ids[0].ToUpperInvariant() + "&PID_" + ids[1].ToUpperInvariant() + @"\" + ids[2];
-                if (Regex.Matches(query, @"LIKE\s+'%([^%']*)%'", RegexOptions.IgnoreCase).Cast<Match>().All(like => id.IndexOf(like.Groups[1].Value, StringComparison.OrdinalIgnoreCase) >= 0))
+                if (likes.All(like => id.IndexOf(like, StringComparison.OrdinalIgnoreCase) >= 0))
                     rows.Add(new ManagementBaseObject { Properties = { { "PNPDeviceID", id } } });
             }
             return rows;
