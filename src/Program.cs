@@ -28,7 +28,8 @@ namespace Get_Trazanto_Calib
                     {
                         // Downloading to a "temp" name first means a failed download leaves the
                         // existing calibration file in place.
-                        new WebClient().DownloadFile(incubatorsPath + calib_file, bionovaPath + calib_file + "temp");
+                        using (WebClient client = new WebClient())
+                            client.DownloadFile(incubatorsPath + calib_file, bionovaPath + calib_file + "temp");
                         if (System.IO.File.Exists(bionovaPath + calib_file))
                         {
                             // File.Move throws if the target exists, so the old copy must be
